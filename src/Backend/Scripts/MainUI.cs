@@ -112,7 +112,7 @@ public class MainUI : MonoBehaviour {
 				UserCard entry = AddEntry(current, currentGame, false); 
 				if(entry != null) {
 					entry.SetCardPos(-1); 
-					MoveCurrent(entry); 
+					SetCurrent(entry); 
 				}
 			}
 		}

@@ -1,0 +1,5 @@
+using UnityEngine;
+public class announcement {
+	public string ancString;
+	public Color ancColor;
+}
