@@ -12,7 +12,6 @@ using System.Threading.Tasks;
 
 namespace UnityEngine {
 	public class Object {
-		public string name;
 		public static Object Instantiate(Object original) {
 			GameObject go = ((GameObject)original).Clone();
 			Scene.Add(go);
@@ -26,6 +25,7 @@ namespace UnityEngine {
 	}
 	public class GameObject : Object {
 		internal List<Component> components = new List<Component>();
+		public string name;
 		public bool activeSelf = true;
 		public GameObject(string name) {
 			this.name = name;
@@ -35,7 +35,6 @@ namespace UnityEngine {
 		public T AddComponent<T>() where T : Component, new() {
 			T c = new T();
 			c.gameObject = this;
-			c.name = name;
 			components.Add(c);
 			return c;
 		}
@@ -50,6 +49,7 @@ namespace UnityEngine {
 	}
 	public class Component : Object {
 		public GameObject gameObject;
+		public string name { get { return gameObject.name; } }
 		public Transform transform { get { return gameObject.transform; } }
 		public T GetComponent<T>() { return gameObject.GetComponent<T>(); }
 		public T GetComponentInParent<T>() {
