@@ -99,11 +99,13 @@ public class OverlayTests {
 		Run("add alice 25830", "add bob 56711", "add carol 22774", "next", "stop");
 		Assert.Null(ui.currentEntry);
 		Assert.Equal("alice", ui.previousEntries[0].username);
-		Run("next", "push");
+		Assert.Contains("Now:\nNext: carol\nQueue: bob\n", Run("next", "push"));
 		Assert.Equal("carol bob", Users(ui));
-		Run("next", "bottom");
-		Assert.Equal("bob carol", Users(ui));
+		Assert.Contains("Now:\nNext: bob\nQueue: carol\n", Run("next", "bottom"));
 		Assert.Null(ui.currentEntry);
+		Run("push", "bottom");
+		Assert.Equal("bob carol", Users(ui));
+		Assert.Equal(new[] { "alice" }, ui.previousEntries.Select(e => e.username));
 	}
 
 	[Fact]
@@ -146,6 +148,8 @@ public class OverlayTests {
 		Assert.Equal("bob carol", Users(ui));
 		Assert.Contains("Now: alice\nNext: bob\nQueue: carol\n", Run("show"));
 		Assert.Equal("alice", Start(prefs).currentEntry.username);
+		Run("stop");
+		Assert.Null(Start(prefs).currentEntry);
 	}
 
 	[Fact]

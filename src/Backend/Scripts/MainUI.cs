@@ -303,6 +303,7 @@ public class MainUI : MonoBehaviour {
 		if(currentEntry != null) {
 			AddToPrevious(currentEntry); 
 			currentEntry = null; 
+			SaveEntries(); 
 		}
 		SetGameInfo(); 
 	}
@@ -318,19 +319,22 @@ public class MainUI : MonoBehaviour {
 	void SetPreviousEntry() {
 	}
 	public void PushCurrentUserDown() {
+		if(currentEntry == null)return; 
 		entries.Insert(Mathf.Min(1, entries.Count),currentEntry);
-		SaveEntries(); 
+		currentEntry = null; 
+		SetEntryPositions(); 
 		ClearGame(); 
 	}
 	public void SendCurrentGameToBottom() {
-		if(currentEntry.username == string.Empty) {
+		if(currentEntry == null || currentEntry.username == string.Empty) {
 			currentIsHereTxt.text = "???"; 
 			currentIsHereTxt.color = Color.black; 
 			Debug.LogError("No Current User Found"); 
 			return; 
 		}
 		entries.Add(currentEntry); 
-		SaveEntries(); 
+		currentEntry = null; 
+		SetEntryPositions(); 
 		ClearGame(); 
 	}
 	public void OpenCurrentGame() {
