@@ -386,9 +386,8 @@ public class MainUI : MonoBehaviour {
 		while(true){
 			if(gameNameQueue.Count > 0) {
 				UserCard entry = gameNameQueue[0]; 
-				string url = entry.gameID; 
 				string gameName = string.Empty; 
-				WWW webpage = new WWW(LDAppend + url); 
+				WWW webpage = new WWW(LDAppend + entry.gameID); 
 				yield return webpage; 
 				string webData = webpage.text; 
 				//test if the page exists
